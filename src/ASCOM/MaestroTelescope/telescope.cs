@@ -7,8 +7,8 @@ using System.Windows.Forms;
 using ASCOM;
 using ASCOM.DeviceInterface;
 using ASCOM.Utilities;
-using ASCOM.Maestro;
-using ASCOM.Maestro.ASCOM_CommonMembers;
+using Maestro;
+using Maestro.ASCOM_CommonMembers;
 
 namespace ASCOM.MaestroTelescope
 {
