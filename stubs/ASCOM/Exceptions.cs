@@ -22,14 +22,13 @@ namespace ASCOM
 
     public class MethodNotImplementedException : DriverException
     {
-        public MethodNotImplementedException(string method) : base(method + " is not implemented in this driver.", ErrorCodes.NotImplemented) { }
+        public MethodNotImplementedException(string method) : base(method, ErrorCodes.NotImplemented) { }
     }
 
     public class PropertyNotImplementedException : DriverException
     {
-        public PropertyNotImplementedException(string property) : base(property + " is not implemented in this driver.", ErrorCodes.NotImplemented) { }
-        public PropertyNotImplementedException(string property, bool accessorSet)
-            : base(property + (accessorSet ? " write" : " read") + " is not implemented in this driver.", ErrorCodes.NotImplemented) { }
+        public PropertyNotImplementedException(string property) : base(property, ErrorCodes.NotImplemented) { }
+        public PropertyNotImplementedException(string property, bool accessorSet) : base(property, ErrorCodes.NotImplemented) { }
     }
 
     public class InvalidValueException : DriverException

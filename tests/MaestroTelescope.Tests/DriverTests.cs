@@ -68,5 +68,15 @@ namespace MaestroTelescope.Tests
             timer.Dispose();
             Assert.Contains("Version " + scope.DriverVersion, shown);
         }
+    
+        [Fact]
+        public void RegistersAndUnregistersInTheProfileStore()
+        {
+            string line = "Telescope\tASCOM.MaestroTelescope.Telescope\tAstrometric telescope control via Maestro";
+            Telescope.RegisterASCOM(typeof(Telescope));
+            Assert.Contains(line, File.ReadAllLines(ASCOM.Utilities.Profile.StorePath));
+            Telescope.UnregisterASCOM(typeof(Telescope));
+            Assert.DoesNotContain(line, File.ReadAllLines(ASCOM.Utilities.Profile.StorePath));
+        }
     }
 }

@@ -19,7 +19,7 @@ namespace ASCOM.MaestroTelescope
 
             PictureBox picture = new PictureBox();
             picture.Image = Properties.Resources.ASCOM;
-            picture.SizeMode = PictureBoxSizeMode.AutoSize;
+            picture.Size = picture.Image.Size;
             picture.Location = new System.Drawing.Point(12, 12);
 
             Label label = new Label();
