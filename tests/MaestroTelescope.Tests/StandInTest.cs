@@ -12,6 +12,7 @@ namespace MaestroTelescope.Tests
 
         protected Telescope Connect(params string[] overrides)
         {
+            Dispose();
             Maestro = new MaestroServer(overrides);
             Maestro.Start();
             Scope = new Telescope();
