@@ -43,8 +43,9 @@ namespace TelescopeClient
             }
             string name = paren > 0 ? step.Substring(0, paren) : step;
             string[] values = paren > 0 ? step.Substring(paren + 1).TrimEnd(')').Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries) : new string[0];
-            if (paren < 0 && type.GetProperty(name) != null)
-                return type.GetProperty(name).GetValue(driver);
+            PropertyInfo read = paren < 0 ? type.GetProperty(name) : null;
+            if (read != null)
+                return read.GetValue(driver);
             MethodInfo method = type.GetMethods().First(m => m.Name == name && m.GetParameters().Length == values.Length);
             object[] arguments = method.GetParameters().Select((p, i) => Convert(values[i].Trim(), p.ParameterType, type)).ToArray();
             object result = method.Invoke(method.IsStatic ? null : driver, arguments);

@@ -115,19 +115,26 @@ namespace MaestroStandIn
             }
         }
 
+        /// <summary>Reads one whole packet, whose length is the complement of its first two bytes; null once the driver has closed.</summary>
         static byte[] Receive(Socket socket)
         {
             byte[] packet = new byte[2];
-            for (int read = 0; read < packet.Length; )
+            if (!Fill(socket, packet, 0))
+                return null;
+            Array.Resize(ref packet, (ushort)~BitConverter.ToUInt16(packet, 0));
+            return Fill(socket, packet, 2) ? packet : null;
+        }
+
+        static bool Fill(Socket socket, byte[] buffer, int read)
+        {
+            while (read < buffer.Length)
             {
-                int count = socket.Receive(packet, read, packet.Length - read, SocketFlags.None);
+                int count = socket.Receive(buffer, read, buffer.Length - read, SocketFlags.None);
                 if (count == 0)
-                    return null;
+                    return false;
                 read += count;
-                if (packet.Length == 2 && read == 2)
-                    Array.Resize(ref packet, (ushort)~BitConverter.ToUInt16(packet, 0));
             }
-            return packet;
+            return true;
         }
 
         /// <summary>Builds the reply to one query or command packet.</summary>
@@ -150,17 +157,16 @@ namespace MaestroStandIn
                     string command = Encoding.UTF8.GetString(request, 19, Array.IndexOf(request, (byte)0, 19) - 19);
                     Commands.Add(command);
                     CommandReceived?.Invoke(command);
-                    type = Execute(command.Substring(0, Math.Min(4, command.Length)), command.Substring(Math.Min(4, command.Length)))
-                        ? PacketTypes.CommandReplyPacket : PacketTypes.NACK_Packet;
-                    value = type == PacketTypes.NACK_Packet ? null : new[] { AConstants.ATCL_ACK };
-                    if (value == null)
+                    if (!Execute(command.Substring(0, Math.Min(4, command.Length)), command.Substring(Math.Min(4, command.Length))))
                     {
                         // a NACK carries its text from byte 15, zero-terminated
                         byte[] text = Encoding.UTF8.GetBytes("Unknown command: " + command + "\0");
-                        byte[] nack = SocketUtil.BuildPacketAndInitHeader((ushort)(15 + text.Length), type, passcode, sequence, device);
+                        byte[] nack = SocketUtil.BuildPacketAndInitHeader((ushort)(15 + text.Length), PacketTypes.NACK_Packet, passcode, sequence, device);
                         text.CopyTo(nack, 15);
                         return nack;
                     }
+                    type = PacketTypes.CommandReplyPacket;
+                    value = new[] { AConstants.ATCL_ACK };
                 }
             }
             // byte 17 says the hardware is connected; the value or the ATCL reply terminator follows from byte 18

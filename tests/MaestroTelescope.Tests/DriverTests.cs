@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using ASCOM;
 using ASCOM.MaestroTelescope;
+using MaestroStandIn;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -12,9 +13,6 @@ namespace MaestroTelescope.Tests
 {
     public class DriverTests
     {
-        public static readonly string PortFile = Environment.GetFolderPath(Environment.SpecialFolder.Personal)
-            + "/Astrometric/Maestro/Ports/TelescopeClientPort.dat";
-
         [Fact]
         public void IdentityIsReadWithoutConnecting()
         {
@@ -32,9 +30,9 @@ namespace MaestroTelescope.Tests
         [Fact]
         public void ConnectingWithoutAPortFileReportsIt()
         {
-            string saved = File.Exists(PortFile) ? File.ReadAllText(PortFile) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(PortFile));
-            File.WriteAllText(PortFile, "");
+            string saved = File.Exists(MaestroServer.PortFile) ? File.ReadAllText(MaestroServer.PortFile) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(MaestroServer.PortFile));
+            File.WriteAllText(MaestroServer.PortFile, "");
             try
             {
                 var scope = new Telescope();
@@ -44,7 +42,7 @@ namespace MaestroTelescope.Tests
             }
             finally
             {
-                if (saved == null) File.Delete(PortFile); else File.WriteAllText(PortFile, saved);
+                if (saved == null) File.Delete(MaestroServer.PortFile); else File.WriteAllText(MaestroServer.PortFile, saved);
             }
         }
     
