@@ -38,7 +38,7 @@ namespace Maestro
 		public const byte ATCL_FAUX_NACK = 0x15;  // ATCL NOT_EXECUTED
 		public const byte ATCL_FIRM_BAD = 167;
 		/// <summary>
-		/// Returned without sending anything when a command is longer than 49 characters.
+		/// Returned without sending anything when a command is longer than 49 bytes in UTF-8.
 		/// </summary>
 		public const byte ATCL_CMND_BAD = 168;
 		public const byte ATCL_CHANGE_NOTIFY = 170;

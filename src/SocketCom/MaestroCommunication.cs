@@ -309,16 +309,17 @@ namespace SocketCom
 
 			byte[] outputBuff = SocketUtil.BuildPacketAndInitHeader(header_packet_len, PacketTypes.CommandPacket, serverPasscode, sent_seq_num, hardwareDevice);
 
-            // The limit is on characters: a 49-character command puts its terminating zero at byte
+            // The limit is on encoded bytes: a 49-byte command puts its terminating zero at byte
             // 68, just before the payload-length field.
-            if (command.Length > MAX_COMMAND_LEN)
+            byte[] command_bytes = Encoding.UTF8.GetBytes(command);
+            if (command_bytes.Length > MAX_COMMAND_LEN)
             {
                 return AConstants.ATCL_CMND_BAD;
             }
             
             // put command literal into packet
-            Encoding.UTF8.GetBytes(command).CopyTo(outputBuff, COMMAND_HDR_IDX);
-            outputBuff[COMMAND_HDR_IDX + command.Length] = 0; // null terminate the command
+            command_bytes.CopyTo(outputBuff, COMMAND_HDR_IDX);
+            outputBuff[COMMAND_HDR_IDX + command_bytes.Length] = 0; // null terminate the command
             // The two-byte payload length goes at bytes 69-70 and is written even when it is zero.
             BitConverter.GetBytes(output_packet_len).CopyTo(outputBuff, COMMAND_HDR_IDX + MAX_COMMAND_LEN + 1);
             if (output_packet_len != 0)
@@ -791,24 +792,40 @@ namespace Maestro.ASCOM_CommonMembers
 
                 // Establish communication with server via socket cmnd
                 string rcvString;
-                // This first command must come back as ATCL_ACK, otherwise a DriverException is
-                // thrown before isConnected is set.
-                if (socketClient.SubmitATCL_Command("BSto0x0000", null, out rcvString) != AConstants.ATCL_ACK)
+                byte reply_byte = 0;
+                try
+                {
+                    reply_byte = socketClient.SubmitATCL_Command("BSto0x0000", null, out rcvString);
+                }
+                catch (System.Exception ex)
+                {
+                    SocketsExceptionHandler(ex, "Connected/command");
+                }
+                // This first command must come back as ATCL_ACK, otherwise the socket is closed
+                // and a DriverException is thrown before isConnected is set.
+                if (reply_byte != AConstants.ATCL_ACK)
+                {
+                    CommonConnectedSet(false);
 					throw new ASCOM.DriverException("Set timeout command did not return ATCL_ACK", ErrorCodes.NotImplemented);
+                }
 
                 try
                 {
-                    // Connected becomes true only when bool status ID 0 reads true.
+                    // Connected becomes true only when bool status ID 0 reads true; otherwise the
+                    // socket is closed again.
                     isConnected = socketClient.CommonQueryStatus_bool(0);  // means TS_CONNECTED
                 }
                 catch (System.Exception ex)
                 {
                     SocketsExceptionHandler(ex, "Connected/query");
                 }
+                if (!isConnected)
+                    CommonConnectedSet(false);
             }
             else
             {
-                if (!isConnected)
+                // A socket left open by a connect attempt that failed is closed as well.
+                if (!isConnected && socketClient.ClientSender == null)
                     return;
 
                 // Close errors are swallowed and finally clears the flag, so this branch never
@@ -824,6 +841,7 @@ namespace Maestro.ASCOM_CommonMembers
                 finally
                 {
                     isConnected = false;
+                    socketClient.ClientSender = null;
                 }
             }
             return;

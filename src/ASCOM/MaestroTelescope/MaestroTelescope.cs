@@ -147,13 +147,13 @@ namespace ASCOM.MaestroTelescope
 		}
 
 		/// <summary>
-		/// Hands out the object itself after rewinding the calling thread's cursor, so a nested
-		/// foreach on one thread restarts the outer loop.
+		/// Rewinds the calling thread's cursor, then hands out a new enumerator over the rates, so
+		/// a nested foreach leaves the outer loop's place alone.
 		/// </summary>
 		public IEnumerator GetEnumerator()
 		{
 			pos.Value = -1;
-			return this;
+			return this.trackingRates.GetEnumerator();
 		}
 
 		public void Dispose()
