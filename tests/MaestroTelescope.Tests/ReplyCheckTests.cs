@@ -64,6 +64,7 @@ namespace MaestroTelescope.Tests
                 (Shorten, s => s.RightAscension, "QueryReplyPacketWrongLenDouble"),
                 (Shorten, s => s.Slewing, "QueryReplyPacketWrongLenInt"),
             };
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(MaestroServer.PortFile));
             foreach (var c in cases)
             {
                 var listener = new TcpListener(SocketUtil.GetLocalIP_Adddress(), 0);
