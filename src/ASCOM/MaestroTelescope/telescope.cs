@@ -35,7 +35,7 @@ namespace ASCOM.MaestroTelescope
         private static string notConnectedString = "Not connected to Maestro or Maestro is not connected to the telescope controller.";
 
         private double targetDeclination;
-        private bool targetDelinationSet;
+        private bool targetDeclinationSet;
         private double targetRightAscension;
         private bool targetRightAscensionSet;
         private short slewSettleTime;
@@ -44,7 +44,7 @@ namespace ASCOM.MaestroTelescope
         private string driverVersion;
 
         private SocketCom.SocketClient socketClient;
-        private int firwmareVersion;
+        private int firmwareVersion;
 
         //variables used to ensure the driver only consumes the same resources the hand controller would
         //this spin wait is used during partial controller consuming operations, The while loops poll every 
@@ -129,7 +129,7 @@ namespace ASCOM.MaestroTelescope
                         throw new ASCOM.DriverException("SocketServerInterfaceVersion is less than minSocketServerInterfaceVersion");
                     }
 
-                    firwmareVersion = socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.FirmwareVersion);
+                    firmwareVersion = socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.FirmwareVersion);
                 }
             }
         }
@@ -421,7 +421,7 @@ namespace ASCOM.MaestroTelescope
                 if (!CommonMembers.IsConnected)
                     throw new ASCOM.NotConnectedException(notConnectedString);
 
-                if (firwmareVersion >= 400102)
+                if (firmwareVersion >= 400102)
                     return true;
                 else
                     return false;
@@ -1130,7 +1130,7 @@ namespace ASCOM.MaestroTelescope
         {
             get
             {
-                bool temp = false;
+                bool slewingFromHW = false;
 
                 if (!CommonMembers.IsConnected)
                 {
@@ -1144,7 +1144,7 @@ namespace ASCOM.MaestroTelescope
 
                 try
                 {
-                    temp = (socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == 5);
+                    slewingFromHW = (socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == 5);
                 }
                 catch (Exception e)
                 {
@@ -1152,7 +1152,7 @@ namespace ASCOM.MaestroTelescope
                     CommonMembers.SocketsExceptionHandler(e, "Slewing");
                 }
 
-                if (!temp && slewingFromHW_Was)
+                if (!slewingFromHW && slewingFromHW_Was)
                 {
                     slewingLatchTimeout = System.DateTime.Now.Ticks + (((SlewSettleTime * 1000) + dynamicStatusLatency) * clockTicksPerMillisecond);
                     slewingFromHW_Was = false;
@@ -1160,8 +1160,8 @@ namespace ASCOM.MaestroTelescope
                 }
                 else
                 {
-                    slewingFromHW_Was = temp;
-                    return temp;
+                    slewingFromHW_Was = slewingFromHW;
+                    return slewingFromHW;
                 }
             }
         }
@@ -1194,7 +1194,7 @@ namespace ASCOM.MaestroTelescope
                 if (!CommonMembers.IsConnected)
                     throw new ASCOM.NotConnectedException(notConnectedString);
 
-                if (!targetDelinationSet)
+                if (!targetDeclinationSet)
                     throw new ValueNotSetException("TargetDeclination property is being read before being set for the first time");
 
                 return targetDeclination;
@@ -1208,7 +1208,7 @@ namespace ASCOM.MaestroTelescope
                     throw new InvalidValueException("TargetDeclination is outside of the range -90.0 to +90.0");
 
                 targetDeclination = value;
-                targetDelinationSet = true;
+                targetDeclinationSet = true;
             }
         }
 
@@ -1803,7 +1803,7 @@ namespace ASCOM.MaestroTelescope
             if (!targetRightAscensionSet)
                 throw new InvalidOperationException("Calling SlewToTarget() method prior to TargetRightAscension property being set for the first time");
 
-            if (!targetDelinationSet)
+            if (!targetDeclinationSet)
                 throw new InvalidOperationException("Calling SlewToTarget() method prior to TargetDeclination property being set for the first time");
 
             try
@@ -1844,7 +1844,7 @@ namespace ASCOM.MaestroTelescope
             if (!targetRightAscensionSet)
                 throw new InvalidOperationException("Calling SlewToTargetAsync() method prior to TargetRightAscension property being set for the first time");
 
-            if (!targetDelinationSet)
+            if (!targetDeclinationSet)
                 throw new InvalidOperationException("Calling SlewToTargetAsync() method prior to TargetDeclination property being set for the first time");
 
             try
@@ -1955,7 +1955,7 @@ namespace ASCOM.MaestroTelescope
             if (!targetRightAscensionSet)
                 throw new InvalidOperationException("Calling SyncToTarget() method prior to TargetRightAscension property being set for the first time");
 
-            if (!targetDelinationSet)
+            if (!targetDeclinationSet)
                 throw new InvalidOperationException("Calling SyncToTarget() method prior to TargetDeclination property being set for the first time");
 
             try
