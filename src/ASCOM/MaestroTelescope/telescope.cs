@@ -809,7 +809,7 @@ namespace ASCOM.MaestroTelescope
 
                 try
                 {
-                    return socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == 4;
+                    return socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == (int)EnumMoveModes.ViewAG;
                 }
                 catch (Exception e)
                 {
@@ -1144,7 +1144,7 @@ namespace ASCOM.MaestroTelescope
 
                 try
                 {
-                    slewingFromHW = (socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == 5);
+                    slewingFromHW = (socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == (int)EnumMoveModes.GoTo);
                 }
                 catch (Exception e)
                 {
@@ -1493,7 +1493,7 @@ namespace ASCOM.MaestroTelescope
 
                 do
                     Thread.Sleep(syncMethodSpinWait);
-                while (socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == 6);
+                while (socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == (int)EnumMoveModes.Homing);
 
                 slewSettleWait(dynamicStatusLatency);
 
@@ -1654,7 +1654,7 @@ namespace ASCOM.MaestroTelescope
 
                 do
                     Thread.Sleep(syncMethodSpinWait);
-                while (socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == 5);
+                while (socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == (int)EnumMoveModes.GoTo);
 
                 slewSettleWait(dynamicStatusLatency);
             }
@@ -1734,7 +1734,7 @@ namespace ASCOM.MaestroTelescope
 
                 do
                     Thread.Sleep(syncMethodSpinWait);
-                while (socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == 5);
+                while (socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == (int)EnumMoveModes.GoTo);
 
                 slewSettleWait(dynamicStatusLatency);
             }
@@ -1814,7 +1814,7 @@ namespace ASCOM.MaestroTelescope
 
                 do
                     Thread.Sleep(syncMethodSpinWait);
-                while (socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == 5);
+                while (socketClient.QueryStatus_int(SocketCom.EnumTelescopeStatusID_int.MoveMode) == (int)EnumMoveModes.GoTo);
 
                 slewSettleWait(dynamicStatusLatency);
             }
