@@ -179,14 +179,14 @@ namespace ASCOM.MaestroTelescope
                         case "BSdl":    //set dynamic status latency
                             if (int.TryParse(command.Substring(4), out int tempDLatency))
                                 if ((tempDLatency >= 1000) && (tempDLatency < 5000))
-                                    dynamicStatusLatency = (int)tempDLatency;
+                                    dynamicStatusLatency = tempDLatency;
                             return string.Empty;
                         case "BGsl":    //get static status latency
                             return staticStatusLatency.ToString();
                         case "BSsl":    //set static status latency
                             if (int.TryParse(command.Substring(4), out int tempSLatency))
                                 if ((tempSLatency >= 100) && (tempSLatency < 2000))
-                                    staticStatusLatency = (int)tempSLatency;
+                                    staticStatusLatency = tempSLatency;
                             return string.Empty;
                         default:
                             break;
@@ -1377,8 +1377,7 @@ namespace ASCOM.MaestroTelescope
                 if (!CommonMembers.IsConnected)
                     throw new ASCOM.NotConnectedException(notConnectedString);
 
-                TrackingRates retVal = new TrackingRates();
-                return retVal;
+                return new TrackingRates();
             }
         }
 
@@ -1443,8 +1442,7 @@ namespace ASCOM.MaestroTelescope
             if (!CommonMembers.IsConnected)
                 throw new ASCOM.NotConnectedException(notConnectedString);
 
-            AxisRates retVal = new AxisRates(axis);
-            return retVal;
+            return new AxisRates(axis);
         }
 
         public bool CanMoveAxis(TelescopeAxes axis)
@@ -2151,8 +2149,7 @@ namespace ASCOM.MaestroTelescope
             int m = sec / 60;         //seconds/(60 seconds per minute)
             sec = sec - (m * 60);
 
-            string value = d.ToString("D0") + ":" + m.ToString("D2") + ":" + sec.ToString("D2") + hemi.ToString();
-            return value;
+            return d.ToString("D0") + ":" + m.ToString("D2") + ":" + sec.ToString("D2") + hemi.ToString();
         }
 
         /// <summary>
@@ -2210,8 +2207,7 @@ namespace ASCOM.MaestroTelescope
             sec = sec - (m * 6000);
             int s = sec / 100;
             sec = sec - (s * 100);
-            string temp = h.ToString("D0") + ":" + m.ToString("D2") + ":" + s.ToString("D2") + "." + sec.ToString("D2");
-            return temp;
+            return h.ToString("D0") + ":" + m.ToString("D2") + ":" + s.ToString("D2") + "." + sec.ToString("D2");
         }
 
         /// <summary>
@@ -2263,11 +2259,11 @@ namespace ASCOM.MaestroTelescope
         {
             //Wait the slew settle time before returning control over the ATCS
             //using a spin-wait in such a way as others can execute
-            int diffMs = (short)((slewSettleTime * 1000) + (int)adder);
+            int diffMs = (slewSettleTime * 1000) + adder;
             if (diffMs > 0)
             {
                 System.DateTime endTime = System.DateTime.Now;
-                long ticksEnd = endTime.Ticks + (((long)diffMs) * clockTicksPerMillisecond);
+                long ticksEnd = endTime.Ticks + (diffMs * clockTicksPerMillisecond);
                 do
                 {
                     Thread.Sleep(syncMethodSpinWait);
