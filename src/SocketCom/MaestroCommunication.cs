@@ -302,10 +302,9 @@ namespace SocketCom
 			// sequence number to the client API, so it can correlate the client API call, with the
 			// server's reply.  This is necessary to prevent the "shifting forward in time" behavior.
 
-			SocketClient socket = this;   // get a handle ...
 			// Taken before the packet is built, so the same number goes into the header and is
 			// later compared with the reply's number.
-			sent_seq_num = socket._ATCP_SequenceNum++;
+			sent_seq_num = _ATCP_SequenceNum++;
 
 			byte[] outputBuff = SocketUtil.BuildPacketAndInitHeader(header_packet_len, PacketTypes.CommandPacket, serverPasscode, sent_seq_num, hardwareDevice);
 
@@ -324,7 +323,7 @@ namespace SocketCom
             BitConverter.GetBytes(output_packet_len).CopyTo(outputBuff, COMMAND_HDR_IDX + MAX_COMMAND_LEN + 1);
             if (output_packet_len != 0)
             {
-                payload.CopyTo(outputBuff, (int)(COMMAND_HDR_IDX + LEN_COMMAND_HDR));
+                payload.CopyTo(outputBuff, COMMAND_HDR_IDX + LEN_COMMAND_HDR);
             }
 
 			// lock these two pieces together: sending the command packet, and getting a reply.  This is done because
@@ -415,8 +414,7 @@ namespace SocketCom
             //
             // Build the query packet, with proper header.  Then send it.
             //
-            SocketClient socket = this;   // get a handle ...
-            sent_seq_num = socket._ATCP_SequenceNum++;
+            sent_seq_num = _ATCP_SequenceNum++;
             byte[] outputBuff = SocketUtil.BuildPacketAndInitHeader(LEN_QUERY_PACKET, PacketTypes.QueryPacket, serverPasscode, sent_seq_num, hardwareDevice);
 
             // Byte 19 gets the status type and bytes 20-21 get the ID in host byte order.
