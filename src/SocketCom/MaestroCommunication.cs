@@ -57,7 +57,7 @@ namespace SocketCom
         public const int QUERY_STATUS_ID_IDX = 20;
 
         // sizes
-        public const int MIN_PACKET_LEN = 19;
+        public const int MIN_PACKET_LEN = SocketConstants.SHORTEST_VALID_PACKET;
         public const int LEN_QUERY_PACKET = 22;
         /// <summary>
         /// The command text fills at most bytes 19-67, with its terminating zero at byte 68 at the
@@ -69,13 +69,13 @@ namespace SocketCom
         /// <summary>
         /// Each reply is read with a single Receive of at most this many bytes.
         /// </summary>
-        public const int BUFF_SIZE = 512;
+        public const int BUFF_SIZE = SocketConstants.MAX_TCP_PACKET_SIZE;
 
         // packet field values
-        public const byte PROTOCOL_VERSION = 3;
-        public const byte QUERY_REPLY_PACKET = 62;
-        public const byte COMMAND_REPLY_PACKET = 64;
-        public const byte XXXCP_NACK = 99;
+        public const byte PROTOCOL_VERSION = SocketConstants.ATCP_PROTOCOL_VERSION;
+        public const byte QUERY_REPLY_PACKET = (byte)PacketTypes.QueryReplyPacket;
+        public const byte COMMAND_REPLY_PACKET = (byte)PacketTypes.CommandReplyPacket;
+        public const byte XXXCP_NACK = (byte)PacketTypes.NACK_Packet;
         /// <summary>
         /// Must appear at REPLY_HDR_IDX of every command or query reply, otherwise
         /// ERROR_PIPE_HW_NOT_CXTD is thrown.
@@ -83,7 +83,7 @@ namespace SocketCom
         public const byte HW_CONNECTED_FLAG = 204;
 
         // error codes, the index into SocketErrorStrings.ErrorStrings is (code - ERROR_BASE - 1)
-        public const int ERROR_BASE = unchecked((int)0x9000AA00);
+        public const int ERROR_BASE = SocketConstants.HRESULT_MSOCKET_ERROR;
         public const int ERROR_SEND_DIDNT_SEND_ALL_BYTES = ERROR_BASE + 1;
         public const int ERROR_PIPE_DISCONNECTED = ERROR_BASE + 2;
         public const int ERROR_BAD_PROTOCOL_VERSION = ERROR_BASE + 4;
@@ -162,8 +162,8 @@ namespace SocketCom
             ClientSender = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             // With both timeouts set, a silent server makes Send or Receive throw a
             // SocketException after one second instead of blocking.
-            ClientSender.ReceiveTimeout = 1000;  // 1000 milliseconds
-            ClientSender.SendTimeout = 1000;  // 1000 milliseconds
+            ClientSender.ReceiveTimeout = SocketConstants.SOCKETS_TIME_OUT_RECEIVER_CLIENT;  // 1000 milliseconds
+            ClientSender.SendTimeout = SocketConstants.SOCKETS_TIME_OUT_SENDER;  // 1000 milliseconds
             ClientSender.Connect(networkEndPoint); //Try to connect to the network end point. i.e. the server.
         }
 
@@ -786,7 +786,7 @@ namespace Maestro.ASCOM_CommonMembers
 
                 // Assigned before the first command below, because every packet carries the
                 // passcode.
-                socketClient.serverPasscode = (UInt32)0xF139CC21;
+                socketClient.serverPasscode = SocketConstants.SOCKET_COM_PASSCODE;
 
                 // Establish communication with server via socket cmnd
                 string rcvString;
