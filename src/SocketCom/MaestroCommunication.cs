@@ -28,7 +28,7 @@ namespace SocketCom
         /// PROTOCOL_VERSION, 3 packet type, 4-5 checksum, 6-9 passcode, 10-11 sequence number, 12
         /// device.
         /// </summary>
-        public const int COMMAND_NUM_IDX = 2;
+        public const int PROTOCOL_VERSION_IDX = 2;
         public const int PACKET_TYPE_IDX = 3;
         public const int CHECKSUM_IDX = 4;
         public const int PASSCODE_IDX = 6;
@@ -75,7 +75,7 @@ namespace SocketCom
         public const byte PROTOCOL_VERSION = SocketConstants.ATCP_PROTOCOL_VERSION;
         public const byte QUERY_REPLY_PACKET = (byte)PacketTypes.QueryReplyPacket;
         public const byte COMMAND_REPLY_PACKET = (byte)PacketTypes.CommandReplyPacket;
-        public const byte XXXCP_NACK = (byte)PacketTypes.NACK_Packet;
+        public const byte NACK_PACKET = (byte)PacketTypes.NACK_Packet;
         /// <summary>
         /// Must appear at REPLY_HDR_IDX of every command or query reply, otherwise
         /// ERROR_PIPE_HW_NOT_CXTD is thrown.
@@ -98,7 +98,7 @@ namespace SocketCom
         /// Raised when the per-device port file cannot be read or parsed; it maps to index 18, the
         /// port file error text.
         /// </summary>
-        public const int ERROR_REG_FILE = ERROR_BASE + 19;
+        public const int ERROR_PORT_FILE = ERROR_BASE + 19;
         public const int ERROR_REPLY_PKT_SEQUENCING = ERROR_BASE + 20;
         public const int ERROR_PIPE_HW_NOT_CXTD = ERROR_BASE + 21;
         public const int ERROR_STRING_MISSING_NULL = ERROR_BASE + 22;
@@ -482,13 +482,13 @@ namespace SocketCom
         }
 
         /// <summary>
-        /// Throws only for packet type XXXCP_NACK. It copies the zero-terminated text starting at
+        /// Throws only for packet type NACK_PACKET. It copies the zero-terminated text starting at
         /// byte 15 into NACK_Message; for example, bytes 'B','a','d' followed by 0 at byte 18 give
         /// "Bad".
         /// </summary>
         private void checkForNACK(byte[] input_packet)
         {
-            if (input_packet[PACKET_TYPE_IDX] == XXXCP_NACK)
+            if (input_packet[PACKET_TYPE_IDX] == NACK_PACKET)
             {
                 int NACK_msg_length;
                 int temp_idx = MIN_DATA_IDX;
@@ -519,7 +519,7 @@ namespace SocketCom
 	/// </summary>
 	public static class SocketUtil
     {
-        public static IPAddress GetLocalIP_Adddress()
+        public static IPAddress GetLocalIP_Address()
         {
             IPHostEntry localEntry = Dns.GetHostEntry("localhost");
             // Takes the first address the resolver returns for localhost, which may be IPv4 or
@@ -538,7 +538,7 @@ namespace SocketCom
 
 
             BitConverter.GetBytes((UInt16)~length).CopyTo(newPacket, LEN_IDX);
-            newPacket[COMMAND_NUM_IDX] = PROTOCOL_VERSION;
+            newPacket[PROTOCOL_VERSION_IDX] = PROTOCOL_VERSION;
             newPacket[PACKET_TYPE_IDX] = (byte)type;
             BitConverter.GetBytes(passcode).CopyTo(newPacket, PASSCODE_IDX);  // DWORD
             BitConverter.GetBytes(seq_num).CopyTo(newPacket, COMMAND_SEQ_NUM_IDX);   // WORD
@@ -556,7 +556,7 @@ namespace SocketCom
         public static byte[] GetPacketAndParseHeader(Socket receive_socket,
                                                         out UInt16 packet_len,
                                                         out UInt16 seq_num,
-                                                        EnumDevices excepted_device)
+                                                        EnumDevices expected_device)
         {
             //
             // Parse header of received packet
@@ -568,7 +568,7 @@ namespace SocketCom
 
             if (packet_len == 0)
                 throw new SocketComException(ERROR_PIPE_DISCONNECTED);
-            if (recBuff[COMMAND_NUM_IDX] != PROTOCOL_VERSION)
+            if (recBuff[PROTOCOL_VERSION_IDX] != PROTOCOL_VERSION)
                 throw new SocketComException(ERROR_BAD_PROTOCOL_VERSION);
 
             UInt16 test_len;
@@ -606,7 +606,7 @@ namespace SocketCom
 
             // Catches replies from a different device's channel, using the same device byte the
             // request carried.
-            if (recBuff[DEVICE_IDX] != (byte)excepted_device)
+            if (recBuff[DEVICE_IDX] != (byte)expected_device)
                 throw new SocketComException(ERROR_PACKET_SRC_MISMATCH);
 
             //
@@ -749,21 +749,21 @@ namespace Maestro.ASCOM_CommonMembers
 
                 // The file lives under the user's documents folder and is named after the device's
                 // enum name followed by ClientPort.dat; its first line is the server port.
-                string PRTtestPortName = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Astrometric/Maestro/Ports/" + device.ToString() + "ClientPort.dat";
+                string portFileName = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Astrometric/Maestro/Ports/" + device.ToString() + "ClientPort.dat";
                 try
                 {
                     // Any read or parse failure, such as a missing file or an empty or non-numeric
-                    // first line, becomes ERROR_REG_FILE, so the user sees the port file message.
+                    // first line, becomes ERROR_PORT_FILE, so the user sees the port file message.
                     try
                     {
-                        using (var testSR = new StreamReader(PRTtestPortName))
+                        using (var portFileReader = new StreamReader(portFileName))
                         {
-                            port = Int32.Parse(testSR.ReadLine());
+                            port = Int32.Parse(portFileReader.ReadLine());
                         }
                     }
                     catch
                     {
-                        throw new SocketCom.SocketComException(ERROR_REG_FILE);
+                        throw new SocketCom.SocketComException(ERROR_PORT_FILE);
                     }
                 }
                 catch (System.Exception ex)
@@ -775,7 +775,7 @@ namespace Maestro.ASCOM_CommonMembers
 
                 try
                 {
-                    IPAddress theAddressToConnectTo = SocketUtil.GetLocalIP_Adddress();
+                    IPAddress theAddressToConnectTo = SocketUtil.GetLocalIP_Address();
                     socketClient.CreateSocketEndPoint(port, theAddressToConnectTo);
                     socketClient.CreateAndConnectToSenderSocket(device);
                 }

@@ -65,7 +65,7 @@ namespace MaestroStandIn
                 status[name] = Convert.ChangeType(value, status[name].GetType(), CultureInfo.InvariantCulture);
             }
 
-            listener = new TcpListener(SocketUtil.GetLocalIP_Adddress(), 0);
+            listener = new TcpListener(SocketUtil.GetLocalIP_Address(), 0);
         }
 
         public object this[string name]

@@ -37,7 +37,7 @@ namespace MaestroTelescope.Tests
         [Fact]
         public void ReportsMaestroNotRunning()
         {
-            var listener = new TcpListener(SocketCom.SocketUtil.GetLocalIP_Adddress(), 0);
+            var listener = new TcpListener(SocketCom.SocketUtil.GetLocalIP_Address(), 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();

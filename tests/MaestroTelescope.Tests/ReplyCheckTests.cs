@@ -67,7 +67,7 @@ namespace MaestroTelescope.Tests
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(MaestroServer.PortFile));
             foreach (var c in cases)
             {
-                var listener = new TcpListener(SocketUtil.GetLocalIP_Adddress(), 0);
+                var listener = new TcpListener(SocketUtil.GetLocalIP_Address(), 0);
                 listener.Start();
                 System.IO.File.WriteAllText(MaestroServer.PortFile, ((IPEndPoint)listener.LocalEndpoint).Port.ToString());
                 var server = new Thread(() => AnswerFaultily(listener, c.fault));
