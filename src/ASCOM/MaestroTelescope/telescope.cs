@@ -50,7 +50,7 @@ namespace ASCOM.MaestroTelescope
         //this spin wait is used during partial controller consuming operations, The while loops poll every 
         //250ms as does the actual ATCS hand controller
         private const int syncMethodSpinWait = 250;
-        private const long clockTicksPerMillisecond = 10000L;
+        private const long clockTicksPerMillisecond = AConstants.ClockTicksPerMillisecond;
         //Variables for latching entries
         private long slewingLatchTimeout = 0L;
         private bool slewingFromHW_Was = false;
