@@ -2159,11 +2159,11 @@ namespace ASCOM.MaestroTelescope
         /// <returns></returns>
         private string dmsDecimalToString(double val)
         {
-            string temp = string.Empty;
+            string dms = string.Empty;
 
             if (val < 0)
             {
-                temp = "-";
+                dms = "-";
                 val = -val;
             }
 
@@ -2179,8 +2179,8 @@ namespace ASCOM.MaestroTelescope
             sec = sec - (m * 600);
             int s = sec / 10;
             sec = sec - (s * 10);
-            temp += d.ToString("D0") + ":" + m.ToString("D2") + ":" + s.ToString("D2") + "." + sec.ToString("D1");
-            return temp;
+            dms += d.ToString("D0") + ":" + m.ToString("D2") + ":" + s.ToString("D2") + "." + sec.ToString("D1");
+            return dms;
         }
 
         /// <summary>
