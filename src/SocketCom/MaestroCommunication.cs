@@ -84,36 +84,37 @@ namespace SocketCom
 
         // error codes, the index into SocketErrorStrings.ErrorStrings is (code - ERROR_BASE - 1)
         public const int ERROR_BASE = SocketConstants.HRESULT_MSOCKET_ERROR;
-        public const int ERROR_SEND_DIDNT_SEND_ALL_BYTES = ERROR_BASE + 1;
-        public const int ERROR_PIPE_DISCONNECTED = ERROR_BASE + 2;
-        public const int ERROR_BAD_PROTOCOL_VERSION = ERROR_BASE + 4;
-        public const int ERROR_LEN_FIELD_MISMATCH = ERROR_BASE + 5;
-        public const int ERROR_TRUNCATED_PACKET = ERROR_BASE + 6;
+        public const int ERROR_SEND_DIDNT_SEND_ALL_BYTES = (int)EnumSocketsErrors.SentPacketShortOnBytes;
+        public const int ERROR_PIPE_DISCONNECTED = (int)EnumSocketsErrors.RemoteEndPointDisconnected;
+        public const int ERROR_BAD_PROTOCOL_VERSION = (int)EnumSocketsErrors.UnsupportedProtocolVersion;
+        public const int ERROR_LEN_FIELD_MISMATCH = (int)EnumSocketsErrors.PacketLengthMismatch;
+        public const int ERROR_TRUNCATED_PACKET = (int)EnumSocketsErrors.TruncatedPacket;
         /// <summary>
-        /// Example of the index rule: ERROR_BASE + 7 maps to index 6, "Packet checksum error".
+        /// Example of the index rule: PacketChecksumError, ERROR_BASE + 7, maps to index 6, "Packet
+        /// checksum error".
         /// </summary>
-        public const int ERROR_CHECKSUM_MISMATCH = ERROR_BASE + 7;
-        public const int ERROR_PACKET_SRC_MISMATCH = ERROR_BASE + 9;
+        public const int ERROR_CHECKSUM_MISMATCH = (int)EnumSocketsErrors.PacketChecksumError;
+        public const int ERROR_PACKET_SRC_MISMATCH = (int)EnumSocketsErrors.UnexpectedDevice;
         /// <summary>
         /// Raised when the per-device port file cannot be read or parsed; it maps to index 18, the
         /// port file error text.
         /// </summary>
-        public const int ERROR_PORT_FILE = ERROR_BASE + 19;
-        public const int ERROR_REPLY_PKT_SEQUENCING = ERROR_BASE + 20;
-        public const int ERROR_PIPE_HW_NOT_CXTD = ERROR_BASE + 21;
-        public const int ERROR_STRING_MISSING_NULL = ERROR_BASE + 22;
-        public const int ERROR_REPLY_PKT_NON_PARSABLE_CHARS = ERROR_BASE + 23;
-        public const int ERROR_QUERY_REPLY_PKT_EXPECTED = ERROR_BASE + 24;
-        public const int ERROR_REPLY_PKT_BAD_INT_LEN = ERROR_BASE + 25;
-        public const int ERROR_REPLY_PKT_BAD_BOOL_LEN = ERROR_BASE + 26;
-        public const int ERROR_REPLY_PKT_BAD_STR_LEN = ERROR_BASE + 27;
-        public const int ERROR_REPLY_PKT_BAD_DOUBLE_LEN = ERROR_BASE + 28;
-        public const int ERROR_REPLY_PKT_EXPECTED = ERROR_BASE + 29;
-        public const int ERROR_REPLY_PKT_BAD_ATCL_REPLY_TERM = ERROR_BASE + 30;
+        public const int ERROR_PORT_FILE = (int)EnumSocketsErrors.MaestroPortFileError;
+        public const int ERROR_REPLY_PKT_SEQUENCING = (int)EnumSocketsErrors.SequenceError;
+        public const int ERROR_PIPE_HW_NOT_CXTD = (int)EnumSocketsErrors.HardwareNotConnected;
+        public const int ERROR_STRING_MISSING_NULL = (int)EnumSocketsErrors.StringFieldMissingNull;
+        public const int ERROR_REPLY_PKT_NON_PARSABLE_CHARS = (int)EnumSocketsErrors.NonParsableCharactersInReply;
+        public const int ERROR_QUERY_REPLY_PKT_EXPECTED = (int)EnumSocketsErrors.QueryReplyPacketExpected;
+        public const int ERROR_REPLY_PKT_BAD_INT_LEN = (int)EnumSocketsErrors.QueryReplyPacketWrongLenInt;
+        public const int ERROR_REPLY_PKT_BAD_BOOL_LEN = (int)EnumSocketsErrors.QueryReplyPacketWrongLenBool;
+        public const int ERROR_REPLY_PKT_BAD_STR_LEN = (int)EnumSocketsErrors.QueryReplyPacketZeroStringVal;
+        public const int ERROR_REPLY_PKT_BAD_DOUBLE_LEN = (int)EnumSocketsErrors.QueryReplyPacketWrongLenDouble;
+        public const int ERROR_REPLY_PKT_EXPECTED = (int)EnumSocketsErrors.CommandReplyPacketExpected;
+        public const int ERROR_REPLY_PKT_BAD_ATCL_REPLY_TERM = (int)EnumSocketsErrors.CommandReplyPacketBadATCL_ReplyTerm;
         /// <summary>
         /// Maps to index 30, whose text ends in a colon so that NACK_Message can be appended to it.
         /// </summary>
-        public const int ERROR_NACK_RECEIVED = ERROR_BASE + 31;
+        public const int ERROR_NACK_RECEIVED = (int)EnumSocketsErrors.NACK_PacketReceived;
     }
 
     /// <summary>
