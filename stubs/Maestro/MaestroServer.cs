@@ -78,9 +78,15 @@ namespace MaestroStandIn
         {
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            Directory.CreateDirectory(Path.GetDirectoryName(PortFile));
-            File.WriteAllText(PortFile, Port + Environment.NewLine);
+            WritePortFile(Port + Environment.NewLine);
             new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        /// <summary>Writes the port file, creating its folder where it is missing.</summary>
+        public static void WritePortFile(string contents)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(PortFile));
+            File.WriteAllText(PortFile, contents);
         }
 
         public void Dispose()

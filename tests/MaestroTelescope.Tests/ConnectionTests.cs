@@ -41,8 +41,7 @@ namespace MaestroTelescope.Tests
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(MaestroServer.PortFile));
-            System.IO.File.WriteAllText(MaestroServer.PortFile, port.ToString());
+            MaestroServer.WritePortFile(port.ToString());
             Scope = new Telescope();
             var e = Assert.Throws<NotConnectedException>(() => Scope.Connected = true);
             Assert.Contains("Is Maestro running?", e.Message);

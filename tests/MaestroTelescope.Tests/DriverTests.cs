@@ -31,8 +31,7 @@ namespace MaestroTelescope.Tests
         public void ConnectingWithoutAPortFileReportsIt()
         {
             string saved = File.Exists(MaestroServer.PortFile) ? File.ReadAllText(MaestroServer.PortFile) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(MaestroServer.PortFile));
-            File.WriteAllText(MaestroServer.PortFile, "");
+            MaestroServer.WritePortFile("");
             try
             {
                 var scope = new Telescope();

@@ -64,12 +64,11 @@ namespace MaestroTelescope.Tests
                 (Shorten, s => s.RightAscension, "QueryReplyPacketWrongLenDouble"),
                 (Shorten, s => s.Slewing, "QueryReplyPacketWrongLenInt"),
             };
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(MaestroServer.PortFile));
             foreach (var c in cases)
             {
                 var listener = new TcpListener(SocketUtil.GetLocalIP_Address(), 0);
                 listener.Start();
-                System.IO.File.WriteAllText(MaestroServer.PortFile, ((IPEndPoint)listener.LocalEndpoint).Port.ToString());
+                MaestroServer.WritePortFile(((IPEndPoint)listener.LocalEndpoint).Port.ToString());
                 var server = new Thread(() => AnswerFaultily(listener, c.fault));
                 server.Start();
                 var scope = new Telescope();
